@@ -111,6 +111,20 @@ namespace OBNEVIK.JobConfiguration
             return XmlUtils.Validate(xmlConfig,Ns,schemaFile);
         }
 
+        /// <summary>
+        /// The schedule for the documentation: one Trigger element per trigger with its name,
+        /// description, run configuration name and cron expression.
+        /// </summary>
+        public XElement GetContent()
+        {
+            return new XElement("RunConfig",
+                                Triggers.Values.Select(t => new XElement("Trigger",
+                                    new XAttribute("Name", t.Name),
+                                    new XElement("Description", t.Description),
+                                    new XElement("RunConfigName", t.RunConfigName),
+                                    new XElement("CronExpression", XmlUtils.GetElementStringValue(t.XmlConfig.Element(Ns + "cron"), Ns + "cron-expression")))));
+        }
+
     }
 
     public class Trigger

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
-using OBNEVIK.RunConfiguration;
+using OBNEVIK.JobConfiguration;
 
 using OBNEVIK.Documenter.ManagementAgent;
 using OBNEVIK.Documenter.Metaverse;
@@ -71,7 +71,7 @@ namespace OBNEVIK.Documenter
             {
                 // A run schedule file that is unreadable does not stop documentation; the catch
                 // below falls back to an empty RunConfig element.
-                SchedulerConfig configFile = new SchedulerConfig( schedulerConfigFile );
+                JobConfig configFile = new JobConfig( schedulerConfigFile );
 
                 /* Get the content from the scheduler configuration. */
                 if( configFile != null )

@@ -91,7 +91,8 @@ namespace OBNEVIK.Documenter.Metaverse
                 {
                     Id = attr.Attribute( "id" ).Value,
                     Name = attr.Element( ns + "name" ).Value,
-                    MultiValued = isMultiValued( attr )
+                    MultiValued = isMultiValued( attr ),
+                    Indexed = isIndexed( attr )
                 } )
                 .ToDictionary( attr => attr.Id, attr => attr, StringComparer.CurrentCultureIgnoreCase );
 
