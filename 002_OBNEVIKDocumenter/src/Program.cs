@@ -11,6 +11,30 @@ namespace OBNEVIK.Documenter
 {
     public class Program
     {
+        /// <summary>
+        /// Runs one command in the working folder that holds ServerExport, Documentation and Portal.
+        /// </summary>
+        public static void Main(string[] args)
+        {
+            string command = args.Length > 0 ? args[0] : "";
+            if (command == "backup" && args.Length == 2)
+            {
+                backupServerConfiguration(args[1]);
+            }
+            else if (command == "document" && args.Length <= 2)
+            {
+                generateDocumentation(args.Length == 2 ? new Documentation("ServerExport", args[1]) : new Documentation("ServerExport"));
+            }
+            else if (command == "migrate" && args.Length == 2)
+            {
+                exportMigrationMV(args[1]);
+            }
+            else
+            {
+                WriteError("Usage: OBNEVIK.Documenter backup <FIM bin directory> | document [scheduler job file] | migrate <migration directory>");
+            }
+        }
+
         public static void WriteError(string message)
         {
             Console.ForegroundColor = ConsoleColor.Red;
