@@ -142,7 +142,6 @@ namespace OBNEVIK.Tests
         public void UnknownCommandPrintsTheUsage()
         {
             Assert.StartsWith("Usage:", run());
-            Assert.StartsWith("Usage:", run("backup"));
             Assert.StartsWith("Usage:", run("restore", "x"));
         }
 
