@@ -52,10 +52,7 @@ namespace OBNEVIK.Tests
 
         private static XElement documentStubServer()
         {
-            foreach (string file in Directory.GetFiles(Path.Combine(stubs, "server")))
-            {
-                File.Copy(file, Path.Combine("ServerExport", Path.GetFileName(file)));
-            }
+            run("backup", stubs);
             return new Documentation("ServerExport").GetContent("now");
         }
 
