@@ -2,6 +2,7 @@
 <!-- Shows Documentation/Config.xml as a page: each section under its heading, each element with its attributes and text; the link strings come out as links. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
   <xsl:output method="html" encoding="utf-8" />
+  <xsl:strip-space elements="*" />
 
   <xsl:template match="/ServerConfig">
     <html>
