@@ -62,6 +62,7 @@ namespace OBNEVIK.Tests
             config.AddTrigger("Weekly");
             config.Triggers["Weekly"].RunConfigName = "Export";
             config.RenameTrigger("Hourly", "Every hour");
+            Assert.Throws<ArgumentException>(() => config.RenameTrigger("Weekly", "Every hour"));
             config.Triggers["Every hour"].Minutes = "15";
             config.DeleteTrigger("Nightly");
             config.Save();

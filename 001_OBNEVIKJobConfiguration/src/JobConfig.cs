@@ -40,8 +40,7 @@ namespace OBNEVIK.JobConfiguration
             this.Ns = "http://quartznet.sourceforge.net/JobSchedulingData";
             this.ConfigFile = configFile;
 
-            // When the file does not exist, the document, schedule and Triggers stay null, and
-            // every later member call fails with NullReferenceException.
+            // When the file does not exist, an empty schedule is started; Save writes it there.
             if (File.Exists(ConfigFile))
             {
                 xmlConfig = XDocument.Load(configFile);
@@ -59,6 +58,11 @@ namespace OBNEVIK.JobConfiguration
 
                 }
 
+            }else
+            {
+                schedule = new XElement(Ns + "schedule");
+                xmlConfig = new XDocument(new XElement(Ns + "job-scheduling-data", new XAttribute("version", "2.0"), schedule));
+                Triggers = new Dictionary<string, Trigger>();
             }
         }
 
@@ -67,9 +71,12 @@ namespace OBNEVIK.JobConfiguration
 
             // The backup copy is made before overwriting, so the previous contents survive. For
             // "C:\jobs\quartz.config" the backup is "C:\jobs\quartz_yyyyMMdd_HHmmss.xml".
-            // File.Copy throws if a backup with that name already exists, which happens when Save
-            // runs twice within the same second.
-            File.Copy(this.ConfigFile, String.Format("{0}_{1}.xml",Path.Combine(Path.GetDirectoryName(this.ConfigFile) ?? "", Path.GetFileNameWithoutExtension(this.ConfigFile)),DateTime.Now.ToString("yyyyMMdd_HHmmss")));
+            // When Save runs twice within the same second, the first backup of that second is kept.
+            string backup = String.Format("{0}_{1}.xml",Path.Combine(Path.GetDirectoryName(this.ConfigFile) ?? "", Path.GetFileNameWithoutExtension(this.ConfigFile)),DateTime.Now.ToString("yyyyMMdd_HHmmss"));
+            if (File.Exists(this.ConfigFile) && !File.Exists(backup))
+            {
+                File.Copy(this.ConfigFile, backup);
+            }
 
             xmlConfig.Save(this.ConfigFile);
         }
@@ -97,11 +104,16 @@ namespace OBNEVIK.JobConfiguration
         {
             Trigger trigger = Triggers[oldName];
             
+            // A name another trigger already uses throws ArgumentException before anything is changed.
+            if (newName != oldName && Triggers.ContainsKey(newName))
+            {
+                throw new ArgumentException(String.Format("A trigger named '{0}' already exists.", newName));
+            }
+
             // Rewrites the cron name element. Setting Name directly does not change the dictionary
             // key, so renames have to go through this method.
             trigger.Name = newName;
             Triggers.Remove(oldName);
-            // Add throws ArgumentException if newName is already a key.
             Triggers.Add(newName, trigger);
         }
 
@@ -138,6 +150,7 @@ namespace OBNEVIK.JobConfiguration
         private string dayOfMonth;
         private string month;
         private string dayOfWeek;
+        private string year;
 
         private XElement cron;
         private XElement runConfig;
@@ -303,9 +316,10 @@ namespace OBNEVIK.JobConfiguration
                 
                 
                 // Splits on single spaces. Fewer than six fields throws IndexOutOfRangeException.
-                // Doubled spaces yield empty fields. Any seventh field, such as a year, is dropped
-                // when the setters rewrite the expression.
+                // Doubled spaces yield empty fields, as a trigger with unset fields is written.
+                // Anything after the sixth field, such as a year, is kept after the six.
                 string[] times = XmlUtils.GetElementStringValue(cron, ns+"cron-expression").Split(' ');
+                year = string.Concat(times.Skip(6).Select(t => " " + t));
                 
                 // Each assignment rewrites cron-expression. Once all six are set, the element
                 // holds e.g. "0 30 2 * * ?" rebuilt from the parts.
@@ -357,9 +371,9 @@ namespace OBNEVIK.JobConfiguration
 
         private string getCronExpression()
         {
-            // Always yields exactly six space-separated fields in the order seconds, minutes,
-            // hours, day of month, month, day of week.
-            return String.Format("{0} {1} {2} {3} {4} {5}", Seconds, Minutes, Hours, DayOfMonth, Month, DayOfWeek);
+            // Yields six space-separated fields in the order seconds, minutes, hours, day of month,
+            // month, day of week, followed by the year when the loaded expression had one.
+            return String.Format("{0} {1} {2} {3} {4} {5}{6}", Seconds, Minutes, Hours, DayOfMonth, Month, DayOfWeek, year);
         }
     }
 }
