@@ -215,6 +215,12 @@ namespace OBNEVIK.Tests
             Assert.StartsWith(link + "Microsoft_MetadirectoryServices_IMASynchronization_FilterForDisconnection.htm'", (string)hr.Descendants("FilterSet").Single().Element("Type"));
             Assert.StartsWith(link + "Microsoft_MetadirectoryServices_IMASynchronization_Deprovision.htm'", (string)hr.Element("Deprovision"));
 
+            // An agent with no selected partition has no containers.
+            writeAgent("Extensible2", "");
+            string file = Path.Combine("ServerExport", "MA-1.XML");
+            File.WriteAllText(file, File.ReadAllText(file).Replace("<selected>1", "<selected>0"));
+            Assert.Empty(agent(new Documentation("ServerExport").GetContent("now"), "Agent").Element("Containers").Descendants("Container"));
+
             XElement portal = agent(content, "Portal");
             Assert.Equal("Person_sync-rule", (string)portal.Element("Join").Element("JoinProfile").Attribute("JoinObject"));
             Assert.Equal("Sync Rule - Direct", (string)portal.Element("ImportFlows").Descendants("AttributeFlow").Single().Attribute("RuleName"));
@@ -235,6 +241,10 @@ namespace OBNEVIK.Tests
             XElement rule = metaverse.Element("ObjectDeletionRule");
             Assert.Equal("declared-any", (string)rule.Element("Type"));
             Assert.Equal("Portal", (string)rule.Element("ExcludeMas").Element("ExcludeMa"));
+
+            // The metaverse file is found whatever the case of its extension.
+            File.Move(Path.Combine("ServerExport", "MV.XML"), Path.Combine("ServerExport", "MV.xml"));
+            Assert.Equal(metaverse.ToString(), new Documentation("ServerExport").GetContent("now").Element("Metaverse").ToString());
         }
 
         [Fact]

@@ -161,10 +161,10 @@ namespace OBNEVIK.Documenter
                     // Only files with an .xml extension are read, in any letter case.
                     if( Path.GetExtension( file ).ToLower( ).Equals( ".xml" ) )
                     {
-                        // This is a regex on the full path, so the dot matches any character and
-                        // case matters. Any path containing "MV" plus any character plus "XML" is
-                        // treated as the metaverse file.
-                        if( !Regex.IsMatch( file, "MV.XML" ) )
+                        // This is a regex on the full path, so the dot matches any character and,
+                        // as with the extension, case does not matter. Any path containing "MV"
+                        // plus any character plus "XML" is treated as the metaverse file.
+                        if( !Regex.IsMatch( file, "MV.XML", RegexOptions.IgnoreCase ) )
                         {
                             /* Management Agent configuration */
                             XElement maXml = XDocument.Load( file ).Root.Element( "ma-data" );
@@ -173,7 +173,8 @@ namespace OBNEVIK.Documenter
                             Type type = null;
 
                             // Any failure below, including a missing id, name or description, is
-                            // reported as an unknown type, and the original exception is lost.
+                            // reported as an unknown type, with the original exception as its inner
+                            // exception.
                             try
                             {
                                 /* Get basic information. */
@@ -212,14 +213,14 @@ namespace OBNEVIK.Documenter
                                 ma.InitializePartitions( maXml.Element( "ma-partition-data" ) );
 
                                 // Adding with a duplicate id or name throws, which the catch also
-                                // reports as a type mismatch.
+                                // reports as a type mismatch, keeping the cause.
                                 ManagementAgents.Add( maid, ma );
                                 idMapping.Add( maname, maid );
                             }
-                            catch( Exception )
+                            catch( Exception e )
                             {
                                 throw new Exception( String.Format( "Type '{0}' in configuration file does not match a known type.",
-                                    type != null ? type.Name.ToString( ) : (string)maXml.Element( "category" ) ) );
+                                    type != null ? type.Name.ToString( ) : (string)maXml.Element( "category" ) ), e );
                             }
                         }
                         else

@@ -33,9 +33,8 @@ namespace OBNEVIK.Documenter.ManagementAgent
 
 		public XElement GetContent()
 		{
-			// Initialize must run first; GetContent reads selectedContainers[true] and [false],
-			// which exist only after a selected partition is processed, so with none selected it
-			// throws.
+			// Initialize must run first. selectedContainers[true] and [false] exist only after a
+			// selected partition is processed; with none selected, both container lists are empty.
 			return new XElement("ManagementAgent",
 								new XAttribute("Name", Name),
 								new XElement("ID", ID),
@@ -68,10 +67,10 @@ namespace OBNEVIK.Documenter.ManagementAgent
 											 select set.GetContent()),
 								new XElement("Containers",
 											 new XElement("Included",
-														  from string container in selectedContainers[true]
+														  from string container in selectedContainers.GetValueOrDefault(true, new List<string>())
 														  select new XElement("Container", container)),
 											 new XElement("Excluded",
-														  from string container in selectedContainers[false]
+														  from string container in selectedContainers.GetValueOrDefault(false, new List<string>())
 														  select new XElement("Container", container))),
 								new XElement("RunProfiles",
 											 from string profile in RunProfiles
