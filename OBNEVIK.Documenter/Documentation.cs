@@ -126,7 +126,7 @@ namespace OBNEVIK.Documenter
                 new XAttribute( "Date", dateNow ),
                 metaverseConfig.GetContent( ), /* Metaverse documentation */
                 xmlRunConfig,
-                ManagementAgents.Values.Cast<MaConfig>( ).Select( ma => ma.GetContent( ) ) ); /* ManagementAgent documentaion */
+                ManagementAgents.Values.Select( ma => ma.GetContent( ) ) ); /* ManagementAgent documentaion */
             return content;
         }
 
@@ -220,7 +220,7 @@ namespace OBNEVIK.Documenter
                             catch( Exception e )
                             {
                                 throw new Exception( String.Format( "Type '{0}' in configuration file does not match a known type.",
-                                    type != null ? type.Name.ToString( ) : (string)maXml.Element( "category" ) ), e );
+                                    type != null ? type.Name : (string)maXml.Element( "category" ) ), e );
                             }
                         }
                         else

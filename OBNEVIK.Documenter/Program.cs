@@ -185,7 +185,7 @@ namespace OBNEVIK.Documenter
             {
                 // Throws if the file lacks an mv-data element or its schema child.
                 XElement element = XDocument.Load(file).Root.Element("mv-data");
-                XNamespace xmlns = (XNamespace)"http://www.dsml.org/DSML";
+                XNamespace xmlns = "http://www.dsml.org/DSML";
 
                 XElement dsmlElement = element.Element("schema").Element(xmlns + "dsml");
                 string metaverseFile = Path.Combine(migrationDirectory, "Metaverse.xml");

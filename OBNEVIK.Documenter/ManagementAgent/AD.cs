@@ -90,7 +90,7 @@ namespace OBNEVIK.Documenter.ManagementAgent
                 new XElement("User", user),
                 new XElement("Domain", domain),
                 new XElement("Exchange-Version", exchangeVersion),
-                new XElement("PreferredDomainControllers", preferredDomainControllers.Cast<string>().Select(dc => new XElement("DomainController", dc))));
+                new XElement("PreferredDomainControllers", preferredDomainControllers.Select(dc => new XElement("DomainController", dc))));
         }
     }
 }

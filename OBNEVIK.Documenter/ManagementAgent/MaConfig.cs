@@ -46,34 +46,34 @@ namespace OBNEVIK.Documenter.ManagementAgent
 								selectedObjectsXml,
 								GetServerConfigurationContent(),
 								new XElement("Join",
-											 from string joinObj in joinRules.Keys
+											 from joinObj in joinRules.Keys
 											 select
 												 new XElement("JoinProfile", new XAttribute("JoinObject", joinObj),
-															  from JoinRule rule in joinRules[joinObj]
+															  from rule in joinRules[joinObj]
 															  select rule.GetContent())),
 								new XElement("Projection",
-											 from ProjectionRule rule in projectionRules
+											 from rule in projectionRules
 											 select rule.GetContent()),
 								new XElement("ExportFlows",
-											 from AttributeFlowSet flowSet in exportFlows
+											 from flowSet in exportFlows
 											 select flowSet.GetContent()),
 								new XElement("ImportFlows",
-											 from AttributeFlowSet flowSet in importFlows.Values
+											 from flowSet in importFlows.Values
 											 select flowSet.GetContent()),
-								new XElement("Partitions", from string partition in Partitions
+								new XElement("Partitions", from partition in Partitions
 														   select new XElement("Partition", partition)),
 								new XElement("ConnectorFilter",
-											 from FilterSet set in connectorFilter
+											 from set in connectorFilter
 											 select set.GetContent()),
 								new XElement("Containers",
 											 new XElement("Included",
-														  from string container in selectedContainers.GetValueOrDefault(true, new List<string>())
+														  from container in selectedContainers.GetValueOrDefault(true, new List<string>())
 														  select new XElement("Container", container)),
 											 new XElement("Excluded",
-														  from string container in selectedContainers.GetValueOrDefault(false, new List<string>())
+														  from container in selectedContainers.GetValueOrDefault(false, new List<string>())
 														  select new XElement("Container", container))),
 								new XElement("RunProfiles",
-											 from string profile in RunProfiles
+											 from profile in RunProfiles
 											 select new XElement("Profile", profile)));
 		}
 
@@ -223,8 +223,8 @@ namespace OBNEVIK.Documenter.ManagementAgent
 
 		private void initializeSelectedContainers(XElement containers)
 		{
-			var excludedContainers = (from XElement c in containers.Element("exclusions").Elements("exclusion") select c.Value).ToList();
-			var includedContainers = (from XElement c in containers.Element("inclusions").Elements("inclusion") select c.Value).ToList();
+			var excludedContainers = (from c in containers.Element("exclusions").Elements("exclusion") select c.Value).ToList();
+			var includedContainers = (from c in containers.Element("inclusions").Elements("inclusion") select c.Value).ToList();
 
 			// Only the first selected partition's inclusions and exclusions are kept; later
 			// selected partitions are skipped here, while selectedObjectsXml keeps the last one.

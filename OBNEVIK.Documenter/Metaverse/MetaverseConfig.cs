@@ -34,10 +34,10 @@ namespace OBNEVIK.Documenter.Metaverse
         {
             XElement metaverse = new XElement( "Metaverse",
                 new XElement( "Extension", extension ),
-                mvObjects.Keys.Cast<string>( )
+                mvObjects.Keys
                 .Select( obj => new XElement( "MvObject", new XAttribute( "Name", obj ),
-                    mvObjects[obj].Values.Cast<MvAttribute>( ).Select( attr => attr.GetContent( ) ) ) ),
-                    ObjectDeletionRules.Cast<ObjectDeletionRule>( ).Select( objDelRule => objDelRule.GetContent( ) ) );
+                    mvObjects[obj].Values.Select( attr => attr.GetContent( ) ) ) ),
+                    ObjectDeletionRules.Select( objDelRule => objDelRule.GetContent( ) ) );
             return metaverse;
         }
 

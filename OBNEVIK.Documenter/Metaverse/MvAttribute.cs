@@ -46,7 +46,7 @@ namespace OBNEVIK.Documenter.Metaverse
                 new XAttribute("Indexed", Indexed),
                 new XElement("Precedence",
                     new XAttribute("Type", PrecedenceType),
-                    Precedence.Cast<string>().Select(ma => new XElement("Ma", ma))));
+                    Precedence.Select(ma => new XElement("Ma", ma))));
         }
     }
 }

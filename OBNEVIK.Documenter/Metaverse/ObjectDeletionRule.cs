@@ -23,7 +23,7 @@ namespace OBNEVIK.Documenter.Metaverse
                 new XElement( "ObjectType", objectType ),
                     new XElement( "Type", Type ),
                     new XElement( "ExcludeMas",
-                        ExcludeMa.Cast<string>( ).Select( ma => new XElement( "ExcludeMa", ma ) ) ) );
+                        ExcludeMa.Select( ma => new XElement( "ExcludeMa", ma ) ) ) );
             return objDelrule;
         }
     }

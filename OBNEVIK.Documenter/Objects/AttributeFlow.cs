@@ -18,7 +18,7 @@ namespace OBNEVIK.Documenter.Objects
         public XElement GetContent()
         {
             return new XElement("AttributeFlow",
-                SourceAttributes.Cast<string>().Select(srcAtt => new XElement("SourceAttribute", srcAtt)),
+                SourceAttributes.Select(srcAtt => new XElement("SourceAttribute", srcAtt)),
                 new XAttribute("TargetAttribute", TargetAttribute),
                 new XAttribute("RuleName", RuleName),
                 new XAttribute("AllowNulls", AllowNulls.ToString()));

@@ -19,7 +19,7 @@ namespace OBNEVIK.Documenter.Objects
             return new XElement("AttributeFlowSet", 
                 new XAttribute("ConnectorSpaceObjectType", ConnectorSpaceObjectType),
                 new XAttribute("MetaverseObjectType", MetaverseObjectType),
-                AttributeFlows.Cast<AttributeFlow>().Select(flow => flow.GetContent()));
+                AttributeFlows.Select(flow => flow.GetContent()));
         }
     }
 }

@@ -24,7 +24,7 @@ namespace OBNEVIK.Documenter.Objects
             return new XElement("FilterSet", 
                 new XElement("Type", Type), 
                 new XElement("ObjectType", ObjectType),
-                Filters.Cast<List<Condition>>().Select(conditions => new XElement("Filter", conditions.Cast<Condition>().Select(c => c.GetContent()))));
+                Filters.Select(conditions => new XElement("Filter", conditions.Select(c => c.GetContent()))));
         }
     }
 }

@@ -26,9 +26,9 @@ namespace OBNEVIK.Documenter.Objects
         {
             XElement joinRule =
                 new XElement( "JoinRule",
-                SrcAttribute.Cast<string>( ).Select( srcAtt => new XElement( "JoinAttribute", srcAtt ) ),
-                MvAttribute.Cast<string>( ).Select( mvAtt => new XElement( "MvAttribute", mvAtt ) ),
-                RuleNames.Cast<string>( ).Select( ruleName => new XElement( "RuleName", ruleName ) ),
+                SrcAttribute.Select( srcAtt => new XElement( "JoinAttribute", srcAtt ) ),
+                MvAttribute.Select( mvAtt => new XElement( "MvAttribute", mvAtt ) ),
+                RuleNames.Select( ruleName => new XElement( "RuleName", ruleName ) ),
                 new XElement( "Resolution", Resolution ) );
             return joinRule;
         }

@@ -30,7 +30,7 @@ namespace OBNEVIK.Documenter.Portal
             XElement content = new XElement( "PolicyObject",
                 new XElement( "ObjectType", ObjectType ),
                 new XElement( "ObjectIdentifier", ObjectIdentifier ),
-                Attributes.Cast<KeyValuePair<string, string>>( )
+                Attributes
                 .Select( attr => new XElement( "Attribute",
                     new XAttribute( "Name", attr.Key ),
                     new XAttribute( "Value", attr.Value ) ) ) );

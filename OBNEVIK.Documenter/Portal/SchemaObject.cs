@@ -32,7 +32,7 @@ namespace OBNEVIK.Documenter.Portal
             return new XElement("SchemaObject",
                 new XElement("ObjectType", ObjectType),
                 new XElement("ObjectIdentifier", ObjectIdentifier),
-                from attr in Attributes.Cast<KeyValuePair<string, string>>()
+                from attr in Attributes
                 select new XElement("Attribute",
                     new XAttribute("Name", attr.Key),
                     new XAttribute("Value", attr.Value)));
