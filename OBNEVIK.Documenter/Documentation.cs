@@ -120,14 +120,13 @@ namespace OBNEVIK.Documenter
         {
             // The result holds the metaverse first, then the run config, then one element per
             // agent in dictionary order. dateNow is written as given and is never parsed.
-            XElement content = new XElement( "ServerConfig",
+            return new XElement( "ServerConfig",
                 /* Some basic info about the server. */
                 new XAttribute( "Datasource", Environment.MachineName ),
                 new XAttribute( "Date", dateNow ),
                 metaverseConfig.GetContent( ), /* Metaverse documentation */
                 xmlRunConfig,
                 ManagementAgents.Values.Select( ma => ma.GetContent( ) ) ); /* ManagementAgent documentaion */
-            return content;
         }
 
         #endregion
@@ -254,16 +253,13 @@ namespace OBNEVIK.Documenter
         /// </summary>
         private List<ObjectDeletionRule> getObjectDeletionRules( XElement objectDeletionXml )
         {
-            List<ObjectDeletionRule> objDelRules =
-                objectDeletionXml.Elements( "mv-deletion-rule" ).Select( rule =>
+            return objectDeletionXml.Elements( "mv-deletion-rule" ).Select( rule =>
                 new ObjectDeletionRule
                 {
                     objectType = rule.Attribute( "mv-object-type" ).Value,
                     ExcludeMa = rule.Elements( "exclude-ma" ).Select( ma => ManagementAgents[ma.Value].Name ).ToList( ),
                     Type = rule.Attribute( "type" ).Value
                 } ).ToList( );
-
-            return objDelRules;
         }
 
         /// <summary>

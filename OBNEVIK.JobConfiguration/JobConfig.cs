@@ -48,10 +48,9 @@ namespace OBNEVIK.JobConfiguration
                 {
                     schedule = xmlConfig.Root.Element(Ns+"schedule");
 
-                    IEnumerable<XElement> triggers = schedule.Elements(Ns+"trigger");
                     // ToDictionary throws ArgumentException if two triggers in the file share a
                     // name, so the whole load fails.
-                    Triggers = triggers.Select(t => new Trigger(t,Ns)).ToDictionary(t => t.Name, t => t);
+                    Triggers = schedule.Elements(Ns+"trigger").Select(t => new Trigger(t,Ns)).ToDictionary(t => t.Name, t => t);
                 }else
                 {
                     throw new Exception("Element schedule is null.");

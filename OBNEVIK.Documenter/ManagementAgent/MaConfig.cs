@@ -430,8 +430,7 @@ namespace OBNEVIK.Documenter.ManagementAgent
 			if (attributeMapping.Elements("scripted-mapping").Count() > 0)
 			{
 				var method = attributeMapping.Element("scripted-mapping").Element("script-context").Value;
-				var link = "Rule - " + getLink("M_" + dllLink + method, method);
-				return link;
+				return "Rule - " + getLink("M_" + dllLink + method, method);
 			}
 			
 			if (attributeMapping.Elements("constant-mapping").Count() > 0)
@@ -465,8 +464,7 @@ namespace OBNEVIK.Documenter.ManagementAgent
 		/// </summary>
 		private string getLink(string target, string name)
 		{
-			string link = "<a href='Help/html/";
-			return link + target + ".htm' target='_blank'>" + name + "</a>";
+			return "<a href='Help/html/" + target + ".htm' target='_blank'>" + name + "</a>";
 		}
 	}
 }

@@ -32,13 +32,12 @@ namespace OBNEVIK.Documenter.Metaverse
 
         public XElement GetContent( )
         {
-            XElement metaverse = new XElement( "Metaverse",
+            return new XElement( "Metaverse",
                 new XElement( "Extension", extension ),
                 mvObjects.Keys
                 .Select( obj => new XElement( "MvObject", new XAttribute( "Name", obj ),
                     mvObjects[obj].Values.Select( attr => attr.GetContent( ) ) ) ),
                     ObjectDeletionRules.Select( objDelRule => objDelRule.GetContent( ) ) );
-            return metaverse;
         }
 
         public void SetAttributePrecedenceType( string mvObjectType, string mvAttribute, string precedenceType )

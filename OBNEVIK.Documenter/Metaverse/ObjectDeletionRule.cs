@@ -18,13 +18,11 @@ namespace OBNEVIK.Documenter.Metaverse
         /// </summary>
         public XElement GetContent( )
         {
-            XElement objDelrule =
-                new XElement( "ObjectDeletionRule",
+            return new XElement( "ObjectDeletionRule",
                 new XElement( "ObjectType", objectType ),
                     new XElement( "Type", Type ),
                     new XElement( "ExcludeMas",
                         ExcludeMa.Select( ma => new XElement( "ExcludeMa", ma ) ) ) );
-            return objDelrule;
         }
     }
 }

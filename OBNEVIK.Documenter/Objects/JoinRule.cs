@@ -24,13 +24,11 @@ namespace OBNEVIK.Documenter.Objects
         /// </summary>
         public XElement GetContent( )
         {
-            XElement joinRule =
-                new XElement( "JoinRule",
+            return new XElement( "JoinRule",
                 SrcAttribute.Select( srcAtt => new XElement( "JoinAttribute", srcAtt ) ),
                 MvAttribute.Select( mvAtt => new XElement( "MvAttribute", mvAtt ) ),
                 RuleNames.Select( ruleName => new XElement( "RuleName", ruleName ) ),
                 new XElement( "Resolution", Resolution ) );
-            return joinRule;
         }
     }
 }

@@ -16,12 +16,10 @@ namespace OBNEVIK.Documenter.Objects
         /// </summary>
         public XElement GetContent( )
         {
-            XElement content =
-                new XElement( "ProjectionRule",
+            return new XElement( "ProjectionRule",
                 new XAttribute( "SourceObjectType", SourceObjectType ),
                 new XAttribute( "MetaverseObjectType", MetaverseObjectType ),
                 new XAttribute( "MappingType", MappingType ) );
-            return content;
         }
     }
 }

@@ -27,15 +27,13 @@ namespace OBNEVIK.Documenter.Portal
         /// </summary>
         public XElement GetContent( )
         {
-            XElement content = new XElement( "PolicyObject",
+            return new XElement( "PolicyObject",
                 new XElement( "ObjectType", ObjectType ),
                 new XElement( "ObjectIdentifier", ObjectIdentifier ),
                 Attributes
                 .Select( attr => new XElement( "Attribute",
                     new XAttribute( "Name", attr.Key ),
                     new XAttribute( "Value", attr.Value ) ) ) );
-
-            return content;
         }
 
     }
