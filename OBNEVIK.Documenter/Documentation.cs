@@ -71,12 +71,12 @@ namespace OBNEVIK.Documenter
             {
                 // A run schedule file that is unreadable does not stop documentation; the catch
                 // below falls back to an empty RunConfig element.
-                JobConfig configFile = new JobConfig( schedulerConfigFile );
+                JobConfig jobConfig = new JobConfig( schedulerConfigFile );
 
                 /* Get the content from the scheduler configuration. */
-                if( configFile != null )
+                if( jobConfig != null )
                 {
-                    this.xmlRunConfig = configFile.GetContent( );
+                    this.xmlRunConfig = jobConfig.GetContent( );
                 }
                 else
                 {
@@ -268,10 +268,10 @@ namespace OBNEVIK.Documenter
         /// </summary>
         private void processImportAttributeFlows( XElement importAttributeFlowXml )
         {
-            foreach( XElement importFlowSo in importAttributeFlowXml.Elements( "import-flow-set" ) )
+            foreach( XElement importFlowSet in importAttributeFlowXml.Elements( "import-flow-set" ) )
             {
-                string mvObjectType = importFlowSo.Attribute( "mv-object-type" ).Value;
-                foreach( XElement attributeFlow in importFlowSo.Elements( "import-flows" ) )
+                string mvObjectType = importFlowSet.Attribute( "mv-object-type" ).Value;
+                foreach( XElement attributeFlow in importFlowSet.Elements( "import-flows" ) )
                 {
                     string mvAttribute = attributeFlow.Attribute( "mv-attribute" ).Value;
                     string precedenceType = attributeFlow.Attribute( "type" ).Value;

@@ -17,15 +17,15 @@ namespace OBNEVIK.Documenter.ManagementAgent
 
         public override void InitializeConfigurationDetails(XElement configurationDetailsXml)
         {
-            XElement mAConfig = configurationDetailsXml.Element("MAConfig");
-            template = mAConfig.Element("ui-data").Element("xmlwizard").Element("properties").Element("sample_file").Value;
-            anchor = mAConfig.Element("importing").Element("anchor").Value;
+            XElement maConfig = configurationDetailsXml.Element("MAConfig");
+            template = maConfig.Element("ui-data").Element("xmlwizard").Element("properties").Element("sample_file").Value;
+            anchor = maConfig.Element("importing").Element("anchor").Value;
             // The delimiter is stored as a character code, for example 44 becomes ','; a
             // non-numeric value makes int.Parse throw.
-            delimiter = Convert.ToChar(int.Parse(mAConfig.Element("delimited_format").Element("delimiter").Value));
+            delimiter = Convert.ToChar(int.Parse(maConfig.Element("delimited_format").Element("delimiter").Value));
 
             // A text qualifier of 0 means none, so the field stays at its default '\0'.
-            int tq = int.Parse(mAConfig.Element("delimited_format").Element("text_qualifier").Value);
+            int tq = int.Parse(maConfig.Element("delimited_format").Element("text_qualifier").Value);
             if (tq != 0) { textQualifier = Convert.ToChar(tq); }
             
         }
